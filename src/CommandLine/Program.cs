@@ -40,9 +40,9 @@ namespace CommandLine
 
 				string __opt;
 
-				// The "//" test must come before the "/" test, or "//x" would become "/x" and
+				// The "--" test must come before the "-" test, or "--x" would become "-x" and
 				// match no case.
-				if (_opt.StartsWith("//")) { __opt = _opt.Substring(2); }
+				if (_opt.StartsWith("--")) { __opt = _opt.Substring(2); }
 				else if (_opt.StartsWith("-") || _opt.StartsWith("/")) { __opt = _opt.Substring(1); }
 				else { __opt = null; }
 
@@ -180,9 +180,8 @@ namespace CommandLine
 				return;
 			}
 
-			// The extension is appended without a separator. For example, "C:\a\b.rdp" gives
-			// "C:\a\brdx".
-			string _output = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(_file)), Path.GetFileNameWithoutExtension(_file)) + _ext;
+			// The extension replaces the input's. For example, "C:\a\b.rdp" gives "C:\a\b.rdx".
+			string _output = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(_file)), Path.GetFileNameWithoutExtension(_file)) + "." + _ext;
 
 			if (!_s)
 			{
@@ -202,7 +201,7 @@ namespace CommandLine
 			ScriptParser _parser = new ScriptParser(true);
 			_parser.ScriptError += _parser_ScriptError;
 
-			if (_extension == "rdproj")
+			if (_extension == ".rdproj")
 			{
 				ProjectManifest _project = ProjectManifest.Load(_file, _parser);
 
@@ -216,30 +215,30 @@ namespace CommandLine
 				// the runtime build, while the Compiled* kinds keep whatever -runtime gave.
 				switch (_project.Kind)
 				{
-					case EngineKind.Executable:
+					case RuntimeKind.Executable:
 						_kind = CompileKind.Executable;
 						_runtime = true;
 						break;
 
-					case EngineKind.Console:
+					case RuntimeKind.Console:
 						_kind = CompileKind.Console;
 						_runtime = true;
 						break;
 
-					case EngineKind.Library:
+					case RuntimeKind.Library:
 						_kind = CompileKind.Library;
 						_runtime = true;
 						break;
 
-					case EngineKind.CompiledExecutable:
+					case RuntimeKind.CompliedExecutable:
 						_kind = CompileKind.Executable;
 						break;
 
-					case EngineKind.CompiledConsole:
+					case RuntimeKind.CompliedConsole:
 						_kind = CompileKind.Console;
 						break;
 
-					case EngineKind.CompiledLibrary:
+					case RuntimeKind.CompliedLibrary:
 						_kind = CompileKind.Library;
 						break;
 				}
@@ -289,9 +288,9 @@ namespace CommandLine
 						_count++;
 					}
 
-					// This is a second build with the same options and output path. On success,
-					// the alternate file found above is moved onto _output.
-					_result = Compile(_parameter, _runtime, _output, _executes);
+					// This is a second build with the same options to the alternate file found
+					// above. On success, that file is moved onto _output.
+					_result = Compile(_parameter, _runtime, _output2, _executes);
 
 					if (_result)
 					{
@@ -329,7 +328,7 @@ namespace CommandLine
 		{
 			CodeRange _range = ((BreakRange)_position).Range;
 
-			_e("エラー:" + _cause + "(" + _source + _range.ToString());
+			_e("エラー:" + _cause + "(" + _source + "):" + _range.ToString());
 
 			return false;
 		}
@@ -520,7 +519,7 @@ namespace CommandLine
 				
 				if (string.IsNullOrEmpty(_icon))
 				{
-					_name = Path.GetFileNameWithoutExtension(_output) + "ico";
+					_name = Path.GetFileNameWithoutExtension(_output) + ".ico";
 				}
 				else
 				{
@@ -605,7 +604,7 @@ namespace CommandLine
 		internal SourceUnit Sources;
 		internal readonly Dictionary<string, string> VersionInfo;
 		internal string IconFile;
-		internal EngineKind Kind;
+		internal RuntimeKind Kind;
 		internal string Title;
 		internal bool X86Only;
 		internal bool RunAsAdmin;
@@ -767,7 +766,7 @@ namespace CommandLine
 					XmlAttribute _kind = _data.Attributes["バージョン情報"];
 					if (_kind != null)
 					{
-						EngineKind _ek;
+						RuntimeKind _ek;
 
 						// A value that does not parse leaves _ek at the enum's default, and that
 						// is still assigned.
