@@ -39,6 +39,9 @@ mkdir sub
 printf '「B」を表示する\n' > sub/b.rdr
 printf '「A」を表示する\n  あいうえ\n' > bad.rdr
 printf 'icon' > app.ico
+printf '※ライブラリ\n「A」を表示する\n' > lib.rdr
+printf 'x' | tee broken.rdrproj > broken.rdproj
+printf '<プロジェクト/>' | tee empty.rdrproj > empty.rdproj
 
 # src/Produire
 check "Produire help" "$($P '/?')" "使い方: rdrc" "/library"
@@ -52,6 +55,7 @@ check "Produire /anycpu" "$($P /anycpu hello.rdr >/dev/null; inspect hello.exe)"
 check "Produire /x86 after /anycpu" "$($P /anycpu /x86 hello.rdr >/dev/null; inspect hello.exe)" "kind=ILOnly, Required32Bit"
 check "Produire /noplugins and /copydlls" "$($P /noplugins a.rdr; $P /copydlls a.rdr)" "生成されました" "生成されました"
 check "Produire /icon and /version" "$($P /icon app.ico /version 2.7.1.8 hello.rdr >/dev/null; inspect hello.exe)" "Version=2.7.1.8" "resource=app.ico"
+check "Produire /version with two parts" "$($P /version 2.5 a.rdr >/dev/null; inspect a.exe)" "Version=2.5.0.0"
 cat > app.rdrproj <<'XML'
 <プロジェクト>
   <一覧>
@@ -70,6 +74,8 @@ check "Produire project" "$($P /version 9.9.9.9 app.rdrproj >/dev/null; inspect 
 	"AssemblyProductAttribute=Demo AssemblyCopyrightAttribute=(C) Demo resource=app.ico" "|A|B|"
 check "Produire script error" "$($P bad.rdr; echo "[$(ls bad.*)]")" "エラー:解釈できない文です: あいうえ (bad.rdr) 場所:2行目 3桁目" \
 	"失敗しました。" "[bad.rdr]"
+check "Produire project that cannot be read, and one without a list" "$($P broken.rdrproj; $P empty.rdrproj)" \
+	"プロデルプロジェクトを読み込めませんでした。" "　$work/empty.exe"
 
 # src/CommandLine
 check "CommandLine help" "$(for o in -h --help '/?'; do $C $o | grep -c 'usage: rdrc'; done | tr '\n' ' ')" "1 1 1 "
@@ -89,6 +95,7 @@ check "CommandLine -version and -key-file" "$($C -quiet -version 2.5 -key-file k
 	"Version=2.5.0.0" "hello.rdx is strongnamed"
 out=$($C -quiet -full-only -uac-mode -mono -pdb -key-container box a.rdr; echo "rc=$?"; inspect a.rdx)
 check "CommandLine kept options" "$out" "rc=0" "|A|"
+check "CommandLine library annotation after -exe" "$($C -quiet -exe lib.rdr; inspect lib.rdx)" "entry=False" "|A|"
 check "CommandLine icon beside the script" "$(cp app.ico hello.ico; $C -quiet hello.rdr; rm hello.ico; inspect hello.rdx)" "resource=hello.ico"
 cat > app.rdproj <<'XML'
 <プロジェクト 名="DemoTitle" x86モードのみ="する" 調和="しない">
@@ -106,6 +113,9 @@ XML
 out=$($C -version 9.9 -any app.rdproj; inspect app.rdx)
 check "CommandLine project" "$out" "コンパイルを開始しました。" "Version=4.3.0.0" "kind=ILOnly, Required32Bit subsystem=3" \
 	"AssemblyTitleAttribute=DemoTitle AssemblyProductAttribute=Demo resource=app.ico" "|A|B|"
+out=$({ $C -quiet broken.rdproj; echo "rc=$?"; $C -quiet empty.rdproj; echo "rc=$?"; } 2>&1 | tr '\n' '|')
+check "CommandLine manifest that cannot be read, and one without resources" "$out [$(ls empty.rdx)]" \
+	"プロジェクトファイルを読み込めませんでした。|rc=1|rc=0| [empty.rdx]"
 mkdir other
 printf '<プロジェクト><リソース><パス 位置="../a.rdr" /></リソース><データ バージョン情報="Executable" /></プロジェクト>' > other/p.rdproj
 cp app.ico other/

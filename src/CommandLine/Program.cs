@@ -204,12 +204,23 @@ namespace CommandLine
 			if (_extension == ".rdproj")
 			{
 				ProjectManifest _project = ProjectManifest.Load(_file, _parser);
+				if (_project == null)
+				{
+					_e("プロジェクトファイルを読み込めませんでした。");
+
+					Environment.Exit(1);
+					return;
+				}
 
 				if (!string.IsNullOrEmpty(_project.IconFile)) { _parameter.IconFile = _project.IconFile; }
 				_parameter.ProjectVersion = _project.ProjectVersion;
 				_parameter.SetVersionInfo(_project.VersionInfo);
 
-				foreach (SourceUnit.SourcePair _pair in _project.Sources.List) { _executes.Add(_pair.ProduireFile); }
+				// A manifest without the resource section has no Sources and so no scripts.
+				if (_project.Sources != null)
+				{
+					foreach (SourceUnit.SourcePair _pair in _project.Sources.List) { _executes.Add(_pair.ProduireFile); }
+				}
 
 				// The manifest kind overrides any kind option. The non-compiled kinds also force
 				// the runtime build, while the Compiled* kinds keep whatever -runtime gave.
@@ -242,6 +253,7 @@ namespace CommandLine
 						_kind = CompileKind.Library;
 						break;
 				}
+				_parameter.Kind = _kind;
 
 				// This runs after the switch and overwrites the packaging, x86, admin and icon
 				// settings from the manifest. The matching command-line options therefore have no
@@ -253,13 +265,12 @@ namespace CommandLine
 				ProduireFile _file_ = _parser.ParseFrom(_file);
 				_executes.Add(_file_);
 
-				// This sets RunAsAdmin and always replaces IconFile, so an -icon option is lost
-				// for single scripts. Any Kind it sets from annotations is overwritten by _kind
-				// just below.
+				// This sets RunAsAdmin, keeps an -icon option or guesses IconFile, and a Kind it
+				// sets from annotations replaces the kind options.
+				_parameter.Kind = _kind;
 				_setVersionInfo(_parameter, _file_, _output);
 			}
 
-			_parameter.Kind = _kind;
 			bool _result = Compile(_parameter, _runtime, _output, _executes);
 
 			if (!_s) { Console.WriteLine(); }
@@ -475,8 +486,10 @@ namespace CommandLine
 				_parameter.Kind = CompileKind.Library;
 			}
 
-			// The icon is taken from beside the script first, then from beside the output. It is
-			// assigned even when neither file exists.
+			// Without an -icon option, the icon is taken from beside the script first, then from
+			// beside the output. It is assigned even when neither file exists.
+			if (!string.IsNullOrEmpty(_parameter.IconFile)) { return; }
+
 			string _icon = Path.ChangeExtension(ent.FullPath, "ico");
 
 			if (!File.Exists(_icon))
@@ -687,7 +700,7 @@ namespace CommandLine
 					string _path_ = _path.Value;
 					// A value whose second character is ":" is kept as a drive path. Anything else
 					// is resolved against the manifest's folder.
-					if (_path_.Length != 0 && _path_.Substring(1, 1) != ":")
+					if (_path_.Length != 0 && !_path_.Substring(1).StartsWith(":"))
 					{
 						_path_ = System.IO.Path.Combine(_dir, _path_);
 					}
@@ -750,8 +763,8 @@ namespace CommandLine
 						XmlAttribute _type = _addresse.Attributes["名"];
 						XmlAttribute _name = _addresse.Attributes["数"];
 
-						// Both attributes are read without null checks; only an entry named as the
-						// icon sets IconFile.
+						// Only an entry with both attributes and named as the icon sets IconFile.
+						if (_type == null || _name == null) { continue; }
 						if (_type.Value == "アイコン")
 						{
 							ent.IconFile = _name.Value;

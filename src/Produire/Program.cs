@@ -90,13 +90,14 @@ namespace Produire
 						break;
 					case "/version":
 						{
-							// Each of the four dot-separated parts is parsed on its own; a part
-							// that fails to parse becomes 0, so "2.x.0.1" records 2.0.0.1.
+							// Each of the dot-separated parts given is parsed on its own; a part
+							// that fails to parse becomes 0, so "2.x.0.1" records 2.0.0.1, and a
+							// part not given keeps its earlier value.
 							string[] vers = args[++i].Split(new char[] { '.' });
 							int.TryParse(vers[0], out compiler.ProjectVersion[0]);
-							int.TryParse(vers[1], out compiler.ProjectVersion[1]);
-							int.TryParse(vers[2], out compiler.ProjectVersion[2]);
-							int.TryParse(vers[3], out compiler.ProjectVersion[3]);
+							if (vers.Length > 1) { int.TryParse(vers[1], out compiler.ProjectVersion[1]); }
+							if (vers.Length > 2) { int.TryParse(vers[2], out compiler.ProjectVersion[2]); }
+							if (vers.Length > 3) { int.TryParse(vers[3], out compiler.ProjectVersion[3]); }
 						}
 						break;
 
@@ -132,6 +133,11 @@ namespace Produire
 			else
 			{
 				RdrProject project = RdrProject.LoadProject(filename);
+				if (project == null)
+				{
+					Console.WriteLine("プロデルプロジェクトを読み込めませんでした。");
+					return;
+				}
 				if (!string.IsNullOrEmpty(project.IconFile))
 				{
 					// These project values are applied after argument parsing, so a project icon
@@ -140,9 +146,13 @@ namespace Produire
 				}
 				compiler.ProjectVersion = project.ProjectVersion;
 				compiler.VersionInfo = project.VersionInfo;
-				foreach (var entry in project.Unit.List)
+				// A project without a 一覧 element has no Unit and so no scripts.
+				if (project.Unit != null)
 				{
-					sources.Add(entry.ProduireFile);
+					foreach (var entry in project.Unit.List)
+					{
+						sources.Add(entry.ProduireFile);
+					}
 				}
 				// 実行形式に合わせてコンパイル
 				switch (project.RuntimeKind)

@@ -76,7 +76,7 @@ namespace Produire
 						// A ':' as the second character marks a drive-letter absolute path, e.g.
 						// "C:\a.rdr", which is kept as is; "sub\a.rdr" is joined to the project
 						// folder.
-						if (filePath.Length > 0 && filePath.Substring(1, 1) != ":")
+						if (filePath.Length > 0 && !filePath.Substring(1).StartsWith(":"))
 						{
 							// 絶対参照でない場合はプロジェクトファイルのあるフォルダからの相対パスと仮定して、絶対パスに直す
 							filePath = System.IO.Path.Combine(wdir, filePath);
@@ -110,9 +110,9 @@ namespace Produire
 						string[] vers = attr.Value.Split(new char[] { '.' });
 						project.ProjectVersion = new int[4];
 						int.TryParse(vers[0], out project.ProjectVersion[0]);
-						int.TryParse(vers[1], out project.ProjectVersion[1]);
-						int.TryParse(vers[2], out project.ProjectVersion[2]);
-						int.TryParse(vers[3], out project.ProjectVersion[3]);
+						if (vers.Length > 1) { int.TryParse(vers[1], out project.ProjectVersion[1]); }
+						if (vers.Length > 2) { int.TryParse(vers[2], out project.ProjectVersion[2]); }
+						if (vers.Length > 3) { int.TryParse(vers[3], out project.ProjectVersion[3]); }
 					}
 
 					foreach (XmlNode node in verinfo.ChildNodes)
@@ -136,6 +136,7 @@ namespace Produire
 						if (node.Name != 項目) { continue; }
 						XmlAttribute key = node.Attributes["名前"];
 						XmlAttribute val = node.Attributes["値"];
+						if (key == null || val == null) { continue; }
 						string filePath = key.Value;
 						switch (filePath)
 						{
