@@ -17,7 +17,7 @@ namespace CommandLine
 {
 	static class Program
 	{
-		static bool _s;
+		static bool _quiet;
 
 		[STAThread]
 		private static void Main(string[] args)
@@ -150,7 +150,7 @@ namespace CommandLine
 							break;
 
 						case "quiet":
-							_s = true;
+							_quiet = true;
 							break;
 
 						// Unrecognised options are ignored silently.
@@ -165,7 +165,7 @@ namespace CommandLine
 				_file = args[i];
 			}
 
-			if (!_s)
+			if (!_quiet)
 			{
 				Console.WriteLine("ReDreamer Compiler Version " + ScriptEngine.Version + " Page 2102 Edition");
 				Console.WriteLine("著作権 Copyright (C) " + GetCopyright());
@@ -174,7 +174,7 @@ namespace CommandLine
 
 			if (string.IsNullOrEmpty(_file))
 			{
-				_e("コンパイル対象とするファイルを指定してください。かスラッシュを指定した場合、ヘルプ表示します。");
+				_error("コンパイル対象とするファイルを指定してください。かスラッシュを指定した場合、ヘルプ表示します。");
 
 				Environment.Exit(1);
 				return;
@@ -183,7 +183,7 @@ namespace CommandLine
 			// The extension replaces the input's. For example, "C:\a\b.rdp" gives "C:\a\b.rdx".
 			string _output = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(_file)), Path.GetFileNameWithoutExtension(_file)) + "." + _ext;
 
-			if (!_s)
+			if (!_quiet)
 			{
 				Console.WriteLine("• コンパイル対象ファイル");
 				Console.WriteLine("    " + Path.GetFileName(_file));
@@ -206,7 +206,7 @@ namespace CommandLine
 				ProjectManifest _project = ProjectManifest.Load(_file, _parser);
 				if (_project == null)
 				{
-					_e("プロジェクトファイルを読み込めませんでした。");
+					_error("プロジェクトファイルを読み込めませんでした。");
 
 					Environment.Exit(1);
 					return;
@@ -273,7 +273,7 @@ namespace CommandLine
 
 			bool _result = Compile(_parameter, _runtime, _output, _executes);
 
-			if (!_s) { Console.WriteLine(); }
+			if (!_quiet) { Console.WriteLine(); }
 
 			if (_result)
 			{
@@ -282,7 +282,7 @@ namespace CommandLine
 				// This only probes whether the freshly written output can be opened. Only that one
 				// HResult triggers the retry below; any other IOException counts as success.
 				try { File.OpenRead(_output).Close(); }
-				catch (IOException _e) { _b = _e.HResult == -2147024671; }
+				catch (IOException _ex) { _b = _ex.HResult == -2147024671; }
 
 				if (_b)
 				{
@@ -306,14 +306,14 @@ namespace CommandLine
 					if (_result)
 					{
 						try { File.Move(_output2, _output); }
-						catch (Exception) { _result = false; _e("出力ファイルは使用中でした。以下のファイル名で保存しました。" + _new); }
+						catch (Exception) { _result = false; _error("出力ファイルは使用中でした。以下のファイル名で保存しました。" + _new); }
 					}
 				}
 			}
 
 			if (_result)
 			{
-				if (!_s)
+				if (!_quiet)
 				{
 					Console.WriteLine("コンパイルが正常に終了しました。");
 					Console.WriteLine("    " + _output);
@@ -321,7 +321,7 @@ namespace CommandLine
 			}
 			else
 			{
-				_e("コンパイルは異常終了しました。");
+				_error("コンパイルは異常終了しました。");
 
 				Environment.Exit(1);
 			}
@@ -339,7 +339,7 @@ namespace CommandLine
 		{
 			CodeRange _range = ((BreakRange)_position).Range;
 
-			_e("エラー:" + _cause + "(" + _source + "):" + _range.ToString());
+			_error("エラー:" + _cause + "(" + _source + "):" + _range.ToString());
 
 			return false;
 		}
@@ -361,7 +361,7 @@ namespace CommandLine
 
 				if (_parameter.RunAsAdmin && string.IsNullOrEmpty(_parameter.DreamerPhrase))
 				{
-					_e("管理者実行プログラムの場合、プログラム()呼出合言葉の指定が必須です");
+					_error("管理者実行プログラムの場合、プログラム()呼出合言葉の指定が必須です");
 					_result = false;
 				}
 				else
@@ -384,7 +384,7 @@ namespace CommandLine
 
 				if (_parameter.RunAsAdmin && string.IsNullOrEmpty(_parameter.DreamerPhrase))
 				{
-					_e("管理者実行プログラムの場合、プログラム()呼出合言葉の指定が必須です");
+					_error("管理者実行プログラムの場合、プログラム()呼出合言葉の指定が必須です");
 					_result = false;
 				}
 				else
@@ -412,7 +412,7 @@ namespace CommandLine
 
 				if (_param.StartsWith("//") || _param.StartsWith("-") || _param.StartsWith("/"))
 				{
-					_e("'" + name + "'オプションに対する引数が存在しません");
+					_error("'" + name + "'オプションに対する引数が存在しません");
 
 					return null;
 				}
@@ -420,12 +420,12 @@ namespace CommandLine
 				return _param;
 			}
 
-			_e("'" + name + "'オプションに対する引数が存在しません");
+			_error("'" + name + "'オプションに対する引数が存在しません");
 
 			return null;
 		}
 
-		static void _e(string msg)
+		static void _error(string msg)
 		{
 			RuntimeHelper.GetStandardError().WriteLine(msg);
 		}
@@ -459,7 +459,7 @@ namespace CommandLine
 
 		static void _log(string msg)
 		{
-			if (_s) { return; }
+			if (_quiet) { return; }
 
 			Console.WriteLine(msg);
 		}
@@ -585,7 +585,7 @@ namespace CommandLine
 		/// </summary>
 		static bool _parser_ScriptError(string _cause, string _source, BreakRange _position)
 		{
-			_e("エラー:" + _cause + "(" + _source + "):" + _position);
+			_error("エラー:" + _cause + "(" + _source + "):" + _position);
 
 			return false;
 		}
@@ -594,21 +594,21 @@ namespace CommandLine
 		{
 			object[] _attrs = typeof(ScriptEngine).Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
 
-			string _s;
+			string _copyright;
 
 			// Without the attribute, the text reads "unknown All rights reserved.".
 			if (_attrs.Length != 0)
 			{
-				_s = ((AssemblyCopyrightAttribute)_attrs[0]).Copyright;
+				_copyright = ((AssemblyCopyrightAttribute)_attrs[0]).Copyright;
 			}
 			else
 			{
-				_s = "unknown";
+				_copyright = "unknown";
 			}
 
-			_s += " All rights reserved.";
+			_copyright += " All rights reserved.";
 
-			return _s;
+			return _copyright;
 		}
 	}
 
