@@ -626,7 +626,7 @@ namespace CommandLine
 		internal bool Bundled;
 
 		const string Project_ = "プロジェクト";
-		const string Kernels = "一覧";
+		const string List = "一覧";
 		const string Version = "バージョン";
 		const string Resource = "リソース";
 		const string EntryPoint = "実行開始";
@@ -666,31 +666,31 @@ namespace CommandLine
 
 			ent.SourcePath = file;
 
-			XmlElement _plugin = _doc.DocumentElement;
+			XmlElement _root = _doc.DocumentElement;
 
-			XmlAttribute _len = _plugin.Attributes["名"];
-			if (_len != null) { ent.Title = _len.Value; }
+			XmlAttribute _title = _root.Attributes["名"];
+			if (_title != null) { ent.Title = _title.Value; }
 
-			XmlAttribute _z86 = _plugin.Attributes["x86モードのみ"];
-			ent.X86Only = _loadXml_b(_z86, false);
+			XmlAttribute _x86 = _root.Attributes["x86モードのみ"];
+			ent.X86Only = _loadXml_b(_x86, false);
 
-			XmlAttribute _oa = _plugin.Attributes["管理者実行"];
-			ent.RunAsAdmin = _loadXml_b(_oa, false);
+			XmlAttribute _admin = _root.Attributes["管理者実行"];
+			ent.RunAsAdmin = _loadXml_b(_admin, false);
 
-			XmlAttribute _kernel = _plugin.Attributes["調和"];
+			XmlAttribute _bundled = _root.Attributes["調和"];
 			// Bundling defaults to on when the attribute is absent.
-			ent.Bundled = _loadXml_b(_kernel, true);
+			ent.Bundled = _loadXml_b(_bundled, true);
 
-			SourceUnit _project = null;
-			XmlElement _eee = _doc.DocumentElement[Resource];
+			SourceUnit _sources = null;
+			XmlElement _resources = _doc.DocumentElement[Resource];
 
 			// The version, resource and data sections are read only when this section exists.
 			// Without it, Sources stays null and the version stays 1.0.0.0.
-			if (_eee != null)
+			if (_resources != null)
 			{
 				//取得
 				List<string> _files = new List<string>();
-				foreach (XmlNode _addresse in _eee.ChildNodes)
+				foreach (XmlNode _addresse in _resources.ChildNodes)
 				{
 					//登録
 					if (_addresse.Name != Path_) { continue; }
@@ -718,7 +718,7 @@ namespace CommandLine
 					}
 				}
 
-				_project = SourceUnit.Load(_files.ToArray(), _parser);
+				_sources = SourceUnit.Load(_files.ToArray(), _parser);
 
 				//バージョン
 				XmlElement _version = _doc.DocumentElement[Version];
@@ -743,11 +743,11 @@ namespace CommandLine
 						if (_addresse.Name != Path_) { continue; }
 
 						XmlAttribute _name = _addresse.Attributes["名"];
-						XmlAttribute _p = _addresse.Attributes["数"];
+						XmlAttribute _value = _addresse.Attributes["数"];
 
-						if (_name != null && _p != null)
+						if (_name != null && _value != null)
 						{
-							ent.VersionInfo[_name.Value] = _p.Value;
+							ent.VersionInfo[_name.Value] = _value.Value;
 						}
 					}
 				}
@@ -760,14 +760,14 @@ namespace CommandLine
 					{
 						if (_addresse.Name != Path_) { continue; }
 
-						XmlAttribute _type = _addresse.Attributes["名"];
-						XmlAttribute _name = _addresse.Attributes["数"];
+						XmlAttribute _name = _addresse.Attributes["名"];
+						XmlAttribute _value = _addresse.Attributes["数"];
 
 						// Only an entry with both attributes and named as the icon sets IconFile.
-						if (_type == null || _name == null) { continue; }
-						if (_type.Value == "アイコン")
+						if (_name == null || _value == null) { continue; }
+						if (_name.Value == "アイコン")
 						{
-							ent.IconFile = _name.Value;
+							ent.IconFile = _value.Value;
 						}
 					}
 				}
@@ -790,17 +790,17 @@ namespace CommandLine
 				}
 			}
 
-			ent.Sources = _project;
+			ent.Sources = _sources;
 
 			return ent;
 		}
 
 		/// <summary>
-		/// A missing attribute yields dErr. A present one is true only when it is exactly "する".
+		/// A missing attribute yields defaultValue. A present one is true only when it is exactly "する".
 		/// </summary>
-		static bool _loadXml_b(XmlAttribute att, bool dErr)
+		static bool _loadXml_b(XmlAttribute att, bool defaultValue)
 		{
-			if (att == null) { return dErr; }
+			if (att == null) { return defaultValue; }
 
 			return att.Value == "する";
 		}
