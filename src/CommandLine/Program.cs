@@ -11,8 +11,6 @@ using Produire.Parser;
 using Produire.Debugger;
 using Produire.TypeModel;
 
-#pragma warning disable 168
-
 namespace CommandLine
 {
 	static class Program
@@ -262,13 +260,13 @@ namespace CommandLine
 			}
 			else
 			{
-				ProduireFile _file_ = _parser.ParseFrom(_file);
-				_executes.Add(_file_);
+				ProduireFile _script = _parser.ParseFrom(_file);
+				_executes.Add(_script);
 
 				// This sets RunAsAdmin, keeps an -icon option or guesses IconFile, and a Kind it
 				// sets from annotations replaces the kind options.
 				_parameter.Kind = _kind;
-				_setVersionInfo(_parameter, _file_, _output);
+				_setVersionInfo(_parameter, _script, _output);
 			}
 
 			bool _result = Compile(_parameter, _runtime, _output, _executes);
@@ -277,14 +275,14 @@ namespace CommandLine
 
 			if (_result)
 			{
-				bool _b = false;
+				bool _blocked = false;
 
 				// This only probes whether the freshly written output can be opened. Only that one
 				// HResult triggers the retry below; any other IOException counts as success.
 				try { File.OpenRead(_output).Close(); }
-				catch (IOException _ex) { _b = _ex.HResult == -2147024671; }
+				catch (IOException _ex) { _blocked = _ex.HResult == -2147024671; }
 
-				if (_b)
+				if (_blocked)
 				{
 					string _new = "バックアップ";
 					string _output2;
@@ -345,17 +343,17 @@ namespace CommandLine
 		}
 
 		/// <summary>
-		/// _isExecutable carries the -runtime flag. True builds a runtime package, and false runs
+		/// _runtime carries the -runtime flag. True builds a runtime package, and false runs
 		/// the full compiler.
 		/// </summary>
-		static bool Compile(CompileOptions _parameter, bool _isExecutable, string _output, List<ProduireFile> _executes)
+		static bool Compile(CompileOptions _parameter, bool _runtime, string _output, List<ProduireFile> _executes)
 		{
 			bool _result;
 
 			// The runtime path always asks for the admin phrase, while the compiler path asks only
 			// when RunAsAdmin is set. Either way, admin mode without a phrase fails before any
 			// build starts.
-			if (_isExecutable)
+			if (_runtime)
 			{
 				_setAdminMode(_parameter);
 
