@@ -137,8 +137,7 @@ namespace Produire
 						XmlAttribute key = node.Attributes["名前"];
 						XmlAttribute val = node.Attributes["値"];
 						if (key == null || val == null) { continue; }
-						string filePath = key.Value;
-						switch (filePath)
+						switch (key.Value)
 						{
 							// Only the アイコン resource is used; other names are ignored.
 							case "アイコン":
